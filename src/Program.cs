@@ -45,7 +45,7 @@ namespace PortableWebServer
                 while (bcontinue)
                 {
                     var sprompt = Console.ReadLine();
-                    if (sprompt == "\\q")
+                    if (sprompt == "\\q" || sprompt == null)
                         bcontinue = false;
                 }
             }
